@@ -3,8 +3,6 @@ using System;
 using System.Text;
 using System.IO;
 using UnityEngine;
-using UnityEngine.Experimental.Rendering;
-using UnityEngine.Rendering;
 using UnityEngine.UI;
 using UnityEngine.AI;
 using UnityEngine.U2D;

@@ -1,0 +1,28 @@
+using LuaAPI = XLua.LuaDLL.Lua;
+using RealStatePtr = System.IntPtr;
+
+using System;
+using XLua;
+namespace XLua.CSObjectWrap
+{
+    using Utils = XLua.Utils;
+    public class TutorialDerivedClassExtensionsWrap 
+    {
+        public static void __Register(RealStatePtr L)
+        {
+            ObjectTranslator translator = ObjectTranslatorPool.Instance.Find(L);
+            System.Type type = typeof(Tutorial.DerivedClassExtensions);
+            Utils.BeginObjectRegister(type, L, translator, 0, 0, 0, 0, -1);
+            Utils.EndObjectRegister(type, L, translator, null, null, null, null, null);
+
+            Utils.BeginClassRegister(type, L, __CreateInstance, 1, 0, 0);
+            Utils.EndClassRegister(type, L, translator);
+        }
+		
+        [MonoPInvokeCallback(typeof(LuaDLL.lua_CSFunction))]
+        static int __CreateInstance(RealStatePtr L)
+        {
+            return LuaAPI.luaL_error(L, "Tutorial.DerivedClassExtensions does not have a constructor!");
+        }
+    }
+}

@@ -9,7 +9,7 @@ using Xunit;
 
 public class ResourceTests : SceneTest
 {
-    private readonly MyFunction mFunction = MyFunction.Instance;
+    private MyFunction mFunction { get { return MyFunction.Instance; } }
 
     private static string Part(string bone, int tex)
     {

@@ -589,8 +589,13 @@ namespace UnityEngine
         {
             get
             {
-                GameObject go = Player.sObjects.Find(o => o.activeInHierarchy && o.GetComponent<Camera>() != null);
-                return go == null ? null : go.GetComponent<Camera>();
+                foreach (GameObject go in Player.sObjects)
+                {
+                    Camera c = go.GetComponent<Camera>();
+                    if (c != null && go.activeInHierarchy)
+                        return c;
+                }
+                return null;
             }
         }
     }

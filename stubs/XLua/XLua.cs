@@ -108,7 +108,7 @@ namespace XLua
         /// </summary>
         public object[] CallConstructor(string typeName, params object[] args)
         {
-            foreach (Type t in new List<Type>(translator.delayWrap.Keys))
+            foreach (Type t in translator.delayWrap.Keys)
             {
                 if (t.FullName.Replace('+', '.') == typeName && translator.Touch(t) && translator.creators[t] != null)
                     return translator.Call(translator.creators[t], t, args);

@@ -33,7 +33,7 @@ public class EffectDestroyEx : MonoBehaviour
         {
             string name = transform.name;
 
-            for (int n = 0; n < transform.parent.transform.childCount; n++)
+            for (int n = transform.parent.transform.childCount - 1; n >= 0; n--)
             {
                 GameObject go = transform.parent.transform.GetChild(n).gameObject;
 
@@ -53,7 +53,7 @@ public class EffectDestroyEx : MonoBehaviour
     /// </summary>
     void LateUpdate()
     {
-        if (bFollow)
+        if (bFollow && follow != null)
         {
             transform.position = follow.position;
         }

@@ -22,7 +22,7 @@ public class EffectDestroyThisTimed : MonoBehaviour
             {
                 string name = transform.name;
 
-                for (int n = 0; n < transform.parent.transform.childCount; n++)
+                for (int n = transform.parent.transform.childCount - 1; n >= 0; n--)
                 {
                     GameObject go = transform.parent.transform.GetChild(n).gameObject;
 

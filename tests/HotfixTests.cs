@@ -96,6 +96,16 @@ public class HotfixTests : SceneTest
         Program.RunUntilSettled(again, 20);
         Assert.True(again.mLoaded);
         Assert.False(File.Exists(InBundles("b.ab")));
+
+        ver = Ver(3, ("a.ab", 2));
+        Serve(Com + "SKY2Z000Ver.json", ver, Com + "a.ab", "A3");
+        Player.EndScene();
+        again = Program.BuildScene(mData);
+        again.InitLuanch();
+        Program.RunUntilSettled(again, 20);
+        Assert.True(again.mLoaded);
+        Assert.Equal("A3", File.ReadAllText(InBundles("a.ab")));
+        Assert.Equal(ver, File.ReadAllText(InBundles("SKY2Z000Ver.json")));
     }
 
     [Theory]

@@ -11,9 +11,10 @@ public class ResourceTests : SceneTest
 {
     private MyFunction mFunction { get { return MyFunction.Instance; } }
 
-    private static string Part(string bone, int tex)
+    private static string Part(string bone, int tex, int subMeshes = 1)
     {
-        return "{\"children\":[{\"name\":\"" + bone + "\"},{\"name\":\"Mesh\",\"skin\":{\"uv\":[0.5,0.5],\"bones\":[\"" + bone + "\"],\"materials\":[{\"name\":\"m\",\"mainTex\":[" + tex + "," + tex + "]}]}}]}";
+        string material = "{\"name\":\"m\",\"mainTex\":[" + tex + "," + tex + "]}";
+        return "{\"children\":[{\"name\":\"" + bone + "\"},{\"name\":\"Mesh\",\"skin\":{\"uv\":[0.5,0.5],\"subMeshCount\":" + subMeshes + ",\"bones\":[\"" + bone + "\"],\"materials\":[" + string.Join(",", Enumerable.Repeat(material, subMeshes)) + "]}}]}";
     }
 
     private void LoadEverySet()
@@ -137,7 +138,7 @@ public class ResourceTests : SceneTest
         Bundle("model", "model.ab",
             "skel", "{\"children\":[{\"name\":\"Root\",\"children\":[{\"name\":\"Spine\"},{\"name\":\"Head\"}]}]}",
             "head", Part("Head", 256), "face", Part("Head", 256), "body", Part("Spine", 256), "foot", Part("Root", 256),
-            "cape", Part("Spine", 256), "mask", Part("Head", 256),
+            "cape", Part("Spine", 256, 2), "mask", Part("Head", 256),
             "wing", "{\"children\":[{\"name\":\"Spine\"},{\"name\":\"Wing\",\"skin\":{\"uv\":[0,0],\"bones\":[\"Spine\"],\"materials\":[]}}]}");
         mFunction.LoadABGameObjectCom("model");
 
@@ -148,13 +149,13 @@ public class ResourceTests : SceneTest
         Assert.Equal("Legacy Shaders/Transparent/Cutout/Diffuse", material.shader.name);
         Assert.Equal(2048, material.mainTexture.width);
         Vector2[] uv = body.sharedMesh.uv;
-        Assert.Equal(6, uv.Length);
+        Assert.Equal(7, uv.Length);
         for (int i = 0; i < uv.Length; i++)
         {
             Assert.Equal(0.0625f + 0.125f * i, uv[i].x, 4);
             Assert.Equal(0.0625f, uv[i].y, 4);
         }
-        Assert.Equal(0.5f, mFunction.GetABGameObjectCom("model", "head").GetComponentsInChildren<SkinnedMeshRenderer>()[0].sharedMesh.uv[0].x);
+        Assert.All(new[] { "head", "cape" }, part => Assert.Equal(0.5f, mFunction.GetABGameObjectCom("model", part).GetComponentsInChildren<SkinnedMeshRenderer>()[0].sharedMesh.uv[0].x));
         Transform spine = player.transform.Find("Root/Spine");
         Transform head = player.transform.Find("Root/Head");
         Assert.Equal(new[] { head, head, spine, player.transform.Find("Root"), spine, head }, body.bones);
@@ -175,8 +176,10 @@ public class ResourceTests : SceneTest
         Assert.Equal(1024, skin.sharedMaterial.mainTexture.width);
         Assert.Equal(2, skin.sharedMesh.uv.Length);
         Assert.All(skin.bones, b => Assert.Same(monster.transform.Find("Root"), b));
+        Assert.Same(monster, GameObject.Find("007base(Clone)"));
         GameObject copy = mFunction.CreateComModel("mob", "007base");
-        Assert.Same(copy, GameObject.Find("007base(Clone)"));
+        Assert.Equal("007base(Clone)", copy.name);
+        Assert.Null(copy.GetComponent<SkinnedMeshRenderer>());
     }
 
     [Fact]

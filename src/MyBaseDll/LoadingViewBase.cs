@@ -40,6 +40,7 @@ public class LoadingViewBase : MonoBehaviour
         mMsgBox = root.Find("MsgBox Image");
         mMsgType = 0;
         mFixUrl = "http://download.example/12sky2_android/hotfix/zone/";
+        mApkUrl = "http://download.example/12sky2_android/apk/";
         mVeFile = string.Format("SKY2Z{0:D3}Ver.json", MyFunction.Instance.GetDownResSceneIndex());
         StartCoroutine(CompareVerInfo());
     }
@@ -58,6 +59,7 @@ public class LoadingViewBase : MonoBehaviour
         yield return requireVer.SendWebRequest();
         if (requireVer.isNetworkError || requireVer.isHttpError)
         {
+            requireVer.Dispose();
             mMsgBox.gameObject.SetActive(true);
             yield break;
         }
@@ -70,12 +72,13 @@ public class LoadingViewBase : MonoBehaviour
             VerInfo localVerInfo = JsonUtility.FromJson<VerInfo>(File.ReadAllText(localVerDir, System.Text.Encoding.UTF8));
             if (newVerInfo.ver < 0)
             {
+                requireVer.Dispose();
                 yield return InstallApk();
                 yield break;
             }
             else if (newVerInfo.ver > localVerInfo.ver)
             {
-                int lCount = localVerInfo.item.Length;
+                int lCount = Math.Min(localVerInfo.item.Length, newVerInfo.item.Length);
                 int i = 0;
                 for (; i < lCount; i++)
                 {
@@ -95,6 +98,7 @@ public class LoadingViewBase : MonoBehaviour
             }
             else
             {
+                requireVer.Dispose();
                 LoadScence();
                 yield break;
             }
@@ -114,6 +118,7 @@ public class LoadingViewBase : MonoBehaviour
             string path = Application.persistentDataPath + "/AssetBundles/" + updateList[i];
             if (!IsInFolder(pathFolder, path))
             {
+                requireVer.Dispose();
                 mMsgBox.gameObject.SetActive(true);
                 yield break;
             }
@@ -129,6 +134,8 @@ public class LoadingViewBase : MonoBehaviour
             }
             if (requestAB.isNetworkError || requestAB.isHttpError)
             {
+                requestAB.Dispose();
+                requireVer.Dispose();
                 mMsgBox.gameObject.SetActive(true);
                 yield break;
             }
@@ -159,6 +166,7 @@ public class LoadingViewBase : MonoBehaviour
         }
         if (requestAB.isNetworkError || requestAB.isHttpError)
         {
+            requestAB.Dispose();
             mMsgBox.gameObject.SetActive(true);
             yield break;
         }

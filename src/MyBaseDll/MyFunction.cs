@@ -546,7 +546,9 @@ namespace MyBaseDll
                     for (int j = 0; j < smr.sharedMesh.subMeshCount; j++)
                     {
                         CombineInstance ci = new CombineInstance();
-                        ci.mesh = smr.sharedMesh;
+                        // Each further sub-mesh gets its own copy of the mesh, so that its uv
+                        // can take its own atlas rect.
+                        ci.mesh = j == 0 ? smr.sharedMesh : UnityEngine.Object.Instantiate(smr.sharedMesh);
                         ci.subMeshIndex = j;
                         combine.Add(ci);
                     }
@@ -645,7 +647,7 @@ namespace MyBaseDll
         public GameObject CreateMonsterModel(string abName, int id) {
             // The id is zero-padded to three digits. For example, id 7 gives "007base", a head of
             // "M007001001" and a body of "M007002001".
-            GameObject monster = GetABGameObjectCom(abName, string.Format("{0:D3}base", id));
+            GameObject monster = InstantiateABGameObjectCom(abName, string.Format("{0:D3}base", id));
             string bodyFile, headFile;
             headFile = string.Format("M{0:D3}" + "001001", id);
             bodyFile = string.Format("M{0:D3}" + "002001", id);
@@ -675,7 +677,7 @@ namespace MyBaseDll
                     for (int j = 0; j < smr.sharedMesh.subMeshCount; j++)
                     {
                         CombineInstance ci = new CombineInstance();
-                        ci.mesh = smr.sharedMesh;
+                        ci.mesh = j == 0 ? smr.sharedMesh : UnityEngine.Object.Instantiate(smr.sharedMesh);
                         ci.subMeshIndex = j;
                         combine.Add(ci);
                     }

@@ -63,7 +63,7 @@ namespace UnityEngine.Networking
                 }
                 mProgress = 1;
             }
-            catch (Exception e) when (e is HttpRequestException || e is IOException)
+            catch (Exception)
             {
                 isNetworkError = true;
             }

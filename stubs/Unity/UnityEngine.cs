@@ -35,6 +35,11 @@ namespace UnityEngine
             return original.Copy();
         }
 
+        public static Mesh Instantiate(Mesh original)
+        {
+            return new Mesh { name = original.name + "(Clone)", uv = original.uv, subMeshCount = original.subMeshCount };
+        }
+
         internal virtual void DestroyNow()
         {
             mDestroyed = true;

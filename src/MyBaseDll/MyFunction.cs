@@ -22,7 +22,7 @@ namespace MyBaseDll
         private Dictionary<string, AssetBundle> mABAudioDictCom = new Dictionary<string, AssetBundle>();
         private Dictionary<string, AssetBundle> mABAudioDictTmp = new Dictionary<string, AssetBundle>();
         private Dictionary<string, AssetBundle> mABAtlasDict = new Dictionary<string, AssetBundle>();
-        private AssetBundle mABLuaDict = null;
+        private AssetBundle mABLua = null;
         private Dictionary<string, AssetBundle> mABSpriteDictCom = new Dictionary<string, AssetBundle>();
         private Dictionary<string, AssetBundle> mABSpriteDictTmp = new Dictionary<string, AssetBundle>();
         private Dictionary<string, AssetBundle> mABXLMDict = new Dictionary<string, AssetBundle>();
@@ -85,17 +85,17 @@ namespace MyBaseDll
         }
         //GameObject TMP
         public void LoadABGameObjectTmp(string filePath) {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
             // A failed load is ignored silently, and later lookups by that id throw
             // KeyNotFoundException.
-            if (mABPrefab == null)
+            if (ab == null)
 				return;
             // The id is the bundle name minus its last three characters; for example, a
             // 10-character name yields its first 7. A name shorter than three characters throws. A
             // repeated id makes Add throw, so the same bundle must not be loaded twice without a
             // clear.
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABPrefabDictTmp.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABPrefabDictTmp.Add(id, ab);
         }
 
         public GameObject InstantiateABGameObjectTmp(string abName, string resName) {
@@ -115,11 +115,11 @@ namespace MyBaseDll
 
         //GameObject Com
         public void LoadABGameObjectCom(string filePath) {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABPrefabDictCom.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABPrefabDictCom.Add(id, ab);
         }
 
         public GameObject GetABGameObjectCom(string abName, string resName) {
@@ -165,48 +165,48 @@ namespace MyBaseDll
 
         public AssetBundle LoadABLua(string filePath) {
             byte[] filedata = File.ReadAllBytes(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            byte[] tareget;
+            byte[] target;
             // The first 36 bytes are always kept. If the byte at index 36 equals 67, only that one
             // byte is dropped; otherwise the bytes at 36 and 37 are both dropped. For example, a
             // 1000-byte file becomes 999 or 998 bytes. A file of 36 bytes or fewer throws on the
             // index read.
             if (filedata[36] == 67) {
-                tareget = new byte[filedata.Length - 1];
-                Array.Copy(filedata, 0, tareget, 0, 36);
-                Array.Copy(filedata, 37, tareget, 36, filedata.Length - 37);
+                target = new byte[filedata.Length - 1];
+                Array.Copy(filedata, 0, target, 0, 36);
+                Array.Copy(filedata, 37, target, 36, filedata.Length - 37);
             } else {
-                tareget = new byte[filedata.Length - 2];
-                Array.Copy(filedata, 0, tareget, 0, 36);
-                Array.Copy(filedata, 38, tareget, 36, filedata.Length - 38);
+                target = new byte[filedata.Length - 2];
+                Array.Copy(filedata, 0, target, 0, 36);
+                Array.Copy(filedata, 38, target, 36, filedata.Length - 38);
             }
             // The result replaces the single Lua bundle reference without unloading the previous
             // one, so callers should call ClearABLua before loading again.
-            mABLuaDict = AssetBundle.LoadFromMemory(tareget);
-            return mABLuaDict;
+            mABLua = AssetBundle.LoadFromMemory(target);
+            return mABLua;
         }
 
         public byte[] GetLuaFile(ref string filePath) {
             // This throws if the asset is missing, because the cast result is read without a
             // check.
-            byte[] byteArray = Encoding.UTF8.GetBytes((mABLuaDict.LoadAsset(filePath, typeof(TextAsset)) as TextAsset).text);
+            byte[] byteArray = Encoding.UTF8.GetBytes((mABLua.LoadAsset(filePath, typeof(TextAsset)) as TextAsset).text);
             return byteArray;
         }
 
         public void ClearABLua()
         {
             // This throws if no Lua bundle is loaded or it was already cleared.
-            mABLuaDict.Unload(true);
-            mABLuaDict = null;
+            mABLua.Unload(true);
+            mABLua = null;
         }
 
         //Audio Com
         public void LoadABAudioCom(string filePath)
         {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABAudioDictCom.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABAudioDictCom.Add(id, ab);
         }
 
         public AudioClip InstantiateABAudioCom(string abName, string resName)
@@ -218,11 +218,11 @@ namespace MyBaseDll
         //Audio Tmp
         public void LoadABAudioTmp(string filePath)
         {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABAudioDictTmp.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABAudioDictTmp.Add(id, ab);
         }
 
         public AudioClip InstantiateABAudioTmp(string abName, string resName)
@@ -243,11 +243,11 @@ namespace MyBaseDll
         //Atlas
         public void LoadABAtlas(string filePath)
         {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABAtlasDict.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABAtlasDict.Add(id, ab);
         }
 
         public Sprite InstantiateABAtlasSprite(string abName, string resName, string spriteName)
@@ -261,25 +261,25 @@ namespace MyBaseDll
         public void LoadABXLM(string filePath)
         {
             byte[] filedata = File.ReadAllBytes(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            byte[] tareget;
+            byte[] target;
             // This uses the same byte removal as LoadABLua: keep bytes 0 to 35, then drop one byte
             // at index 36 when it equals 67, and drop two bytes there otherwise.
             if (filedata[36] == 67)
             {
-                tareget = new byte[filedata.Length - 1];
-                Array.Copy(filedata, 0, tareget, 0, 36);
-                Array.Copy(filedata, 37, tareget, 36, filedata.Length - 37);
+                target = new byte[filedata.Length - 1];
+                Array.Copy(filedata, 0, target, 0, 36);
+                Array.Copy(filedata, 37, target, 36, filedata.Length - 37);
             }
             else {
-                tareget = new byte[filedata.Length - 2];
-                Array.Copy(filedata, 0, tareget, 0, 36);
-                Array.Copy(filedata, 38, tareget, 36, filedata.Length - 38);
+                target = new byte[filedata.Length - 2];
+                Array.Copy(filedata, 0, target, 0, 36);
+                Array.Copy(filedata, 38, target, 36, filedata.Length - 38);
             }
-            AssetBundle mABPrefab = AssetBundle.LoadFromMemory(tareget);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromMemory(target);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABXLMDict.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABXLMDict.Add(id, ab);
         }
 
         public TextAsset InstantiateABXLM(string abName, string resName)
@@ -300,11 +300,11 @@ namespace MyBaseDll
         //Data
         public void LoadABDAT(string filePath)
         {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABDATDict.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABDATDict.Add(id, ab);
         }
 
         public TextAsset InstantiateABDAT(string abName, string resName)
@@ -325,11 +325,11 @@ namespace MyBaseDll
         //Sprite Com
         public void LoadABSpriteCom(string filePath)
         {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABSpriteDictCom.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABSpriteDictCom.Add(id, ab);
         }
 
         public Sprite InstantiateABSpriteCom(string abName, string resName)
@@ -341,11 +341,11 @@ namespace MyBaseDll
         //Sprite Tmp
         public void LoadABSpriteTmp(string filePath)
         {
-            AssetBundle mABPrefab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABPrefab == null)
+            AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
                 return;
-            string id = mABPrefab.name.Substring(0, mABPrefab.name.Length - 3);
-            mABSpriteDictTmp.Add(id, mABPrefab);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABSpriteDictTmp.Add(id, ab);
         }
 
         public Sprite InstantiateABSpriteTmp(string abName, string resName)
@@ -406,8 +406,8 @@ namespace MyBaseDll
             // including its children, is created static.
             foreach (Transform t in ts) t.gameObject.isStatic = true;
 
-            GameObject _go = UnityEngine.Object.Instantiate(zone);
-			_go.name = "Z000";
+            GameObject go = UnityEngine.Object.Instantiate(zone);
+			go.name = "Z000";
             // Unload(false) frees the bundle but keeps the instantiated zone and its assets alive.
             // This bundle is never stored in any dictionary.
             ab.Unload(false);
@@ -416,11 +416,11 @@ namespace MyBaseDll
 		//SkyBox Tmp
 		public void LoadABSkyBoxTmp(string filePath)
 		{
-			AssetBundle mABSkyBox = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
-            if (mABSkyBox == null)
+			AssetBundle ab = AssetBundle.LoadFromFile(Application.persistentDataPath + "/AssetBundles/" + filePath);
+            if (ab == null)
 				return;
-            string id = mABSkyBox.name.Substring(0, mABSkyBox.name.Length - 3);
-            mABSkyBoxDictTmp.Add(id, mABSkyBox);
+            string id = ab.name.Substring(0, ab.name.Length - 3);
+            mABSkyBoxDictTmp.Add(id, ab);
 		}
 
         public void InstantiateABSkyBoxTmp(string abName, string resName)

@@ -55,24 +55,24 @@ public class LoadingViewBase : MonoBehaviour
             Directory.CreateDirectory(pathFolder);
         }
 
-        var requireVer = UnityWebRequest.Get(mFixUrl + mVeFile);
-        yield return requireVer.SendWebRequest();
-        if (requireVer.isNetworkError || requireVer.isHttpError)
+        var requestVer = UnityWebRequest.Get(mFixUrl + mVeFile);
+        yield return requestVer.SendWebRequest();
+        if (requestVer.isNetworkError || requestVer.isHttpError)
         {
-            requireVer.Dispose();
+            requestVer.Dispose();
             mMsgBox.gameObject.SetActive(true);
             yield break;
         }
 
         List<string> updateList = new List<string>();
-        VerInfo newVerInfo = JsonUtility.FromJson<VerInfo>(requireVer.downloadHandler.text);
-        string localVerDir = Application.persistentDataPath + "/AssetBundles/" + mVeFile;
-        if (File.Exists(localVerDir))
+        VerInfo newVerInfo = JsonUtility.FromJson<VerInfo>(requestVer.downloadHandler.text);
+        string localVerPath = Application.persistentDataPath + "/AssetBundles/" + mVeFile;
+        if (File.Exists(localVerPath))
         {
-            VerInfo localVerInfo = JsonUtility.FromJson<VerInfo>(File.ReadAllText(localVerDir, System.Text.Encoding.UTF8));
+            VerInfo localVerInfo = JsonUtility.FromJson<VerInfo>(File.ReadAllText(localVerPath, System.Text.Encoding.UTF8));
             if (newVerInfo.ver < 0)
             {
-                requireVer.Dispose();
+                requestVer.Dispose();
                 yield return InstallApk();
                 yield break;
             }
@@ -98,7 +98,7 @@ public class LoadingViewBase : MonoBehaviour
             }
             else
             {
-                requireVer.Dispose();
+                requestVer.Dispose();
                 LoadScence();
                 yield break;
             }
@@ -118,7 +118,7 @@ public class LoadingViewBase : MonoBehaviour
             string path = Application.persistentDataPath + "/AssetBundles/" + updateList[i];
             if (!IsInFolder(pathFolder, path))
             {
-                requireVer.Dispose();
+                requestVer.Dispose();
                 mMsgBox.gameObject.SetActive(true);
                 yield break;
             }
@@ -135,15 +135,15 @@ public class LoadingViewBase : MonoBehaviour
             if (requestAB.isNetworkError || requestAB.isHttpError)
             {
                 requestAB.Dispose();
-                requireVer.Dispose();
+                requestVer.Dispose();
                 mMsgBox.gameObject.SetActive(true);
                 yield break;
             }
             requestAB.Dispose();
             downCount++;
         }
-        File.WriteAllText(localVerDir, requireVer.downloadHandler.text);
-        requireVer.Dispose();
+        File.WriteAllText(localVerPath, requestVer.downloadHandler.text);
+        requestVer.Dispose();
         LoadScence();
     }
 
@@ -172,10 +172,10 @@ public class LoadingViewBase : MonoBehaviour
         }
         requestAB.Dispose();
         AndroidJavaObject  currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
-        AndroidJavaClass UToolClass = new AndroidJavaClass("com.Unity.Tools.UTool");
-        AndroidJavaObject  unityToolClass = UToolClass.CallStatic<AndroidJavaObject>("instance");
-        unityToolClass.Call("Init", currentActivity);
-        unityToolClass.Call("InstallApk", filePath);
+        AndroidJavaClass uToolClass = new AndroidJavaClass("com.Unity.Tools.UTool");
+        AndroidJavaObject uTool = uToolClass.CallStatic<AndroidJavaObject>("instance");
+        uTool.Call("Init", currentActivity);
+        uTool.Call("InstallApk", filePath);
     }
 
     public virtual void LoadScence()

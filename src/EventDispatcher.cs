@@ -139,9 +139,9 @@ public class EventDispatcher
         }
     }
     
-    public delegate void EvenPointerEnter(GameObject obj);
+    public delegate void EventPointerEnter(GameObject obj);
 
-    public event EvenPointerEnter  PointerEnter;
+    public event EventPointerEnter PointerEnter;
     
     public void OnPointerEnter(GameObject obj)
     {
@@ -162,9 +162,9 @@ public class EventDispatcher
     }
     
     
-    public delegate void EvenPointerUp(PointerEventData eventData);
+    public delegate void EventPointerUp(PointerEventData eventData);
 
-    public event EvenPointerUp PointerUp;
+    public event EventPointerUp PointerUp;
     
     public void OnPointerUp(PointerEventData eventData)
     {

@@ -62,7 +62,7 @@ public class LuanchScene : MonoBehaviour
         // the same frame.
         OnMessageRecv();
 
-        XluaManager.Instance.UpdataLua();
+        XluaManager.Instance.UpdateLua();
         FixUpdate();
     }
 

@@ -37,7 +37,7 @@ public class XluaManager
     /// <summary>
     /// Called once a frame, after the network messages.
     /// </summary>
-    public void UpdataLua()
+    public void UpdateLua()
     {
         LuaEnv.Tick();
     }

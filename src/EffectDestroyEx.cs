@@ -29,13 +29,13 @@ public class EffectDestroyEx : MonoBehaviour
 
     void Start()
     {
-        if ((transform.parent) != (null))
+        if (transform.parent != null)
         {
             string name = transform.name;
 
-            for (int n = transform.parent.transform.childCount - 1; n >= 0; n--)
+            for (int n = transform.parent.childCount - 1; n >= 0; n--)
             {
-                GameObject go = transform.parent.transform.GetChild(n).gameObject;
+                GameObject go = transform.parent.GetChild(n).gameObject;
 
                 // Keeps only this newest copy by removing same-named siblings when this one
                 // starts.

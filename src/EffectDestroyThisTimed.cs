@@ -18,13 +18,13 @@ public class EffectDestroyThisTimed : MonoBehaviour
         // Unless repeats are allowed, same-named siblings are removed so only this copy stays.
         if (!CanRepeat)
         {
-            if ((transform.parent) != (null))
+            if (transform.parent != null)
             {
                 string name = transform.name;
 
-                for (int n = transform.parent.transform.childCount - 1; n >= 0; n--)
+                for (int n = transform.parent.childCount - 1; n >= 0; n--)
                 {
-                    GameObject go = transform.parent.transform.GetChild(n).gameObject;
+                    GameObject go = transform.parent.GetChild(n).gameObject;
 
                     if ((name == go.name) && (go != gameObject))
                     {
